@@ -8,6 +8,7 @@ using System.Net;
 using System.Security.Cryptography;
 using System.Windows.Forms;
 using Win = System.Windows;
+using Authorization = TalviTec.SymeDor.Subscription.Authorize.Authorization;
 
 namespace TalviTec.SymeDor.Subscription.AuthorizationManager
 {

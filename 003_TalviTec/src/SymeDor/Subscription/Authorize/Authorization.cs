@@ -10,6 +10,8 @@ using System.IO;
 using System.Net;
 using System.Text;
 using System.Web;
+using JWTHeader = TalviTec.SymeDor.Subscription.Authorize.Client.JWTHeader;
+using Payload = TalviTec.SymeDor.Subscription.Authorize.Client.Payload;
 
 namespace TalviTec.SymeDor.Subscription.Authorize
 {
