@@ -25,6 +25,10 @@ namespace PrintTool.Utilities
             /// エラー
             /// </summary>
             Error = 1,
+            /// <summary>
+            /// 情報(Infoの別名)
+            /// </summary>
+            Infomation = Info,
 
         }
 
