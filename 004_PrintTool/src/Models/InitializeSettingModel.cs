@@ -124,10 +124,12 @@ namespace PrintTool.Models
             } else {
                 RestAPI.Instance.Protocols = "https";
             }
+            RestAPINPS.Instance.Protocols = RestAPI.Instance.Protocols;
 
             var host = mgr["HostName"] as String;
             if (host != null && host != "") {
                 RestAPI.Instance.HostName = host;
+                RestAPINPS.Instance.HostName = host;
             } else {
                 RestAPI.Instance.HostName = PrintTool.Properties.Settings.Default.HostName;
                 RestAPINPS.Instance.HostName = PrintTool.Properties.Settings.Default.HostName;
@@ -136,6 +138,7 @@ namespace PrintTool.Models
             var error = mgr["ErrorMessage"] as String;
             if (error != null && error != "") {
                 RestAPI.Instance.ErrorMessage = error;
+                RestAPINPS.Instance.ErrorMessage = error;
             } else {
                 RestAPI.Instance.ErrorMessage = PrintTool.Properties.Settings.Default.ErrorMessage;
                 RestAPINPS.Instance.ErrorMessage = PrintTool.Properties.Settings.Default.ErrorMessage;
@@ -144,6 +147,7 @@ namespace PrintTool.Models
             var notice = mgr["Notice"] as String;
             if (notice != null && notice != "") {
                 RestAPI.Instance.Notice = notice;
+                RestAPINPS.Instance.Notice = notice;
             } else {
                 RestAPI.Instance.Notice = PrintTool.Properties.Settings.Default.Notice;
                 RestAPINPS.Instance.Notice = PrintTool.Properties.Settings.Default.Notice;
@@ -152,6 +156,7 @@ namespace PrintTool.Models
             var preview = mgr["Preview"] as String;
             if (preview != null && preview != "") {
                 RestAPI.Instance.Preview = preview;
+                RestAPINPS.Instance.Preview = preview;
             } else {
                 RestAPI.Instance.Preview = PrintTool.Properties.Settings.Default.Preview;
                 RestAPINPS.Instance.Preview = PrintTool.Properties.Settings.Default.Preview;
@@ -160,6 +165,7 @@ namespace PrintTool.Models
             var home = mgr["HomePage"] as String;
             if (home != null && home != "") {
                 RestAPI.Instance.HomePage = home;
+                RestAPINPS.Instance.HomePage = home;
             } else {
                 RestAPI.Instance.HomePage = PrintTool.Properties.Settings.Default.HomePage;
                 RestAPINPS.Instance.HomePage = PrintTool.Properties.Settings.Default.HomePage;
@@ -168,6 +174,7 @@ namespace PrintTool.Models
             var timeoutTmp = mgr["WebRequestTimeout"];
             if (timeoutTmp != null && timeoutTmp is Int32) {
                 RestAPI.Instance.WebRequestTimeout_ms = (Int32)timeoutTmp;
+                RestAPINPS.Instance.WebRequestTimeout_ms = (Int32)timeoutTmp;
             } else {
                 RestAPI.Instance.WebRequestTimeout_ms = 600000;
                 RestAPINPS.Instance.WebRequestTimeout_ms = 600000;

@@ -289,7 +289,16 @@ namespace PrintTool.ViewModels
             OnPropertyChanged("AnnounceList");
         }
 
-        public DelegateCommand PrintCommand { get; set; }
+        private DelegateCommand _printCommand;
+        public DelegateCommand PrintCommand
+        {
+            get { return _printCommand; }
+            set
+            {
+                _printCommand = value;
+                OnPropertyChanged("PrintCommand");
+            }
+        }
         
         public Visibility Visibility {
             get { return _visibility; }

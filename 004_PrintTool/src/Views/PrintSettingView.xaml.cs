@@ -31,6 +31,9 @@ namespace PrintTool.Views
     public PrintSettingView()
     {
       InitializeComponent();
+      // The settings and the policy's printable count go to the model that the owner hands in
+      // through the DataContext, the one the upload reads.
+      DataContextChanged += (s, e) => { if (e.NewValue is PrintSettingViewModel vm) _Model.PrintSettingModel = vm.Model; };
 
       PrintSettingViewModel printVM = new PrintSettingViewModel(_Model.PrintSettingModel);
 
@@ -78,6 +81,15 @@ namespace PrintTool.Views
       else
       {
         login.IsEnabled = false;
+      }
+    }
+
+    // 暗証番号入力(PasswordBoxはバインドできないため、ViewModelへ渡す)
+    private void Passcode_PasswordChanged(object sender, RoutedEventArgs e)
+    {
+      if (DataContext is PrintSettingViewModel vm)
+      {
+        vm.Passcord = passcode_textbox.Password;
       }
     }
 
