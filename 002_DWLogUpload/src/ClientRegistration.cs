@@ -12,18 +12,13 @@ namespace DWLogUpload
     /// </summary>
     class ClientRegistration
     {
-        /// 初回認証処理時の待機時間(45秒)
-        private const int initialAuthRetryIntervalTime = 1000 * 45;
-        /// 初回認証リトライ回数
-        private const int initialAuthRetryIntervalCount = 5;
-
         public void getRegistrationKeyAndNext(string openId, out string key, out string next, out bool isReRegistration, bool isManual)
         {
             key = string.Empty;
             next = string.Empty;
             isReRegistration = false;
             // A scheduled run retries a failed registration; a manual one tries once.
-            int retry = isManual ? 0 : initialAuthRetryIntervalCount;
+            int retry = isManual ? 0 : LogUpload.initialAuthRetryIntervalCount;
             while (true)
             {
                 try
@@ -41,7 +36,7 @@ namespace DWLogUpload
                     {
                         return;
                     }
-                    Thread.Sleep(initialAuthRetryIntervalTime);
+                    Thread.Sleep(LogUpload.initialAuthRetryIntervalTime);
                 }
             }
         }

@@ -19,9 +19,9 @@ namespace DWLogUpload
         private const int retryIntervalTime = 1000 * 60 * 60;
 
         /// 初回認証処理時の待機時間(45秒)
-        private const int initialAuthRetryIntervalTime = 1000 * 45;
+        internal const int initialAuthRetryIntervalTime = 1000 * 45;
         /// 初回認証リトライ回数
-        private const int initialAuthRetryIntervalCount = 5;
+        internal const int initialAuthRetryIntervalCount = 5;
 
         /// 初回ファイルアップロード時の時間(5分)
         private const int initialUploadRetryIntervalTime = 1000 * 60 * 5;
