@@ -37,8 +37,6 @@ namespace DravoNor.FB.Spf.OAuth2 {
                 // こちらでは認可を受けたかどうかを知ることはできない。
                 this.condition.Signal();
                 Logger.Info(this, "Notify accepting authz code.");
-                Thread.Sleep(2);
-                this.condition.Reset();
             }
         }
 
@@ -81,14 +79,15 @@ namespace DravoNor.FB.Spf.OAuth2 {
                     }
 
                     Logger.Info(this, String.Format("---> Browser: {0}", uri));
-                    browser.Navigate(uri);
+                    this.condition.Reset();
+                    browser.Invoke(new Action(() => browser.Navigate(uri)));
                     Logger.Info(this, "Wait accepting authz code...");
 
                     this.condition.Wait(canceller);
                     Logger.Info(this, "Notified accepting authz code.");
 
                     // acquire token
-                    return this.ReceiveAuthZCodeAsync(browser.Url, state, nonce, canceller);
+                    return this.ReceiveAuthZCodeAsync((Uri) browser.Invoke(new Func<Uri>(() => browser.Url)), state, nonce, canceller);
                 }, canceller);
             }
             catch (OperationCanceledException ex) {
@@ -174,7 +173,7 @@ namespace DravoNor.FB.Spf.OAuth2 {
 
             Logger.Info(this, string.Format("Received redirect URI: {0}", redirectUri.GetLeftPart(UriPartial.Path)));
 
-            var queryparams = redirectUri.Query.Substring(1).Split('&').Select(fragment => fragment.Split('=')).ToDictionary(pair => pair[0], pair => pair[1]);
+            var queryparams = redirectUri.Query.Substring(1).Split('&').Select(fragment => fragment.Split(new[] {'='}, 2)).ToDictionary(pair => pair[0], pair => Uri.UnescapeDataString(pair[1]));
 
             // 認可サーバからのレスポンスに設定されたstate値を確認する為の処理
             if(!queryparams.ContainsKey("state")) {

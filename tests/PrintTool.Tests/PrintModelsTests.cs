@@ -84,6 +84,26 @@ namespace PrintTool.Tests
         }
 
         [Fact]
+        public void SavedChoicesAndPasscodeSurviveTwoRestarts()
+        {
+            var saved = main.InitializeSettingModel;
+            saved.IsSavePasscord = saved.IsSavePasscordRadio = saved.IsSavePrintableCountRadio = saved.IsSaveMargin = saved.IsSaveMailAddressRadio = true;
+            saved.ReqAuthModel.Passcord = "1357";
+            saved.ReqAuthModel.PasscordRadio = saved.ReqAuthModel.PrintableCountRadio = saved.ReqAuthModel.Margin = saved.ReqAuthModel.MailAddressRadio = true;
+            saved.SaveSetting();
+
+            // The next run saves its settings again before the user changes anything.
+            new InitializeSettingModel().SaveSetting();
+            var loaded = new InitializeSettingModel().ReqAuthModel;
+
+            Assert.Equal("1357", loaded.Passcord);
+            Assert.True(loaded.PasscordRadio);
+            Assert.True(loaded.PrintableCountRadio);
+            Assert.True(loaded.Margin);
+            Assert.True(loaded.MailAddressRadio);
+        }
+
+        [Fact]
         public void UploadStoresFileWithSettingsThenPrintInfoArrives()
         {
             Login();

@@ -28,7 +28,7 @@ namespace TalviTec.SUPKInterface
         /// </summary>
         private static byte[] ss;
         /// <summary>
-        /// The result code of nkz_i() or nkz_s().
+        /// The result code of nkz_i().
         /// 0 = successive, other or less 0 = fail.
         /// </summary>
         private static int m_st;
@@ -110,7 +110,7 @@ namespace TalviTec.SUPKInterface
         public static int CalcSign(byte[] h, byte[] p, byte[] k, byte[] s, int a,
                                     out string g)
         {
-            // Failed initialization, or a failed previous sign, is passed straight back.
+            // Failed initialization is passed straight back.
             if (m_st != 0)
             {
                 g = null;
@@ -142,6 +142,7 @@ namespace TalviTec.SUPKInterface
             byte[] k0 = Encoding.ASCII.GetBytes(j);
             byte[] k1;
             int l = 0;
+            int st;
             byte[] iv_key = new byte[16];
             byte[] enc_iv_key = new byte[16];
             byte[] tmp;
@@ -186,13 +187,13 @@ namespace TalviTec.SUPKInterface
                 }
                 Marshal.Copy(k1, 0, junk_ptr2, k1.Length);
                 Marshal.Copy(k, 0, junk_ptr3, k.Length);
-                if (s != null)
+                if (l > 0)
                 {
                     Marshal.Copy(s, 0, junk_ptr4, s.Length);
                 }
                 // l is reused to receive the output length, and junk_ptr receives a native buffer
                 // released only through nkz_d.
-                m_st = nkz_s(k1.Length, junk_ptr2,
+                st = nkz_s(k1.Length, junk_ptr2,
                                 k.Length, junk_ptr3,
                                 l, junk_ptr4,
                                 a,
@@ -220,7 +221,7 @@ namespace TalviTec.SUPKInterface
                 if (junk_ptr != IntPtr.Zero)
                     nkz_d(junk_ptr);
             }
-            return m_st;
+            return st;
         }
     }
 }

@@ -45,6 +45,7 @@ namespace PrintTool.Models
                 if (r != null && r is String) {
                     ReqAuthModel.Passcord = r as String;
                 }
+                IsSavePasscord = true;
             }
             obj = mgr["SaveColorMode"];
             if (obj != null && obj is Int32 && (Int32)obj == 1) {
@@ -74,7 +75,7 @@ namespace PrintTool.Models
             if (obj != null && obj is Int32 && (Int32)obj == 1) {
                 object r = mgr["PasscordRadio"];
                 if (r != null && r is String) {
-                    ReqAuthModel.PasscordRadio = r is Boolean;
+                    ReqAuthModel.PasscordRadio = (r as String) == Boolean.TrueString;
                 }
                 IsSavePasscordRadio = true;
             }
@@ -83,7 +84,7 @@ namespace PrintTool.Models
             if (obj != null && obj is Int32 && (Int32)obj == 1) {
                 object r = mgr["PrintableCountRadio"];
                 if (r != null && r is String) {
-                    ReqAuthModel.PrintableCountRadio = r is Boolean;
+                    ReqAuthModel.PrintableCountRadio = (r as String) == Boolean.TrueString;
                 }
                 IsSavePrintableCountRadio = true;
             }
@@ -92,7 +93,7 @@ namespace PrintTool.Models
             if (obj != null && obj is Int32 && (Int32)obj == 1) {
                 object r = mgr["Margin"];
                 if (r != null && r is String) {
-                    ReqAuthModel.Margin = r is Boolean;
+                    ReqAuthModel.Margin = (r as String) == Boolean.TrueString;
                 }
                 IsSaveMargin = true;
             }
@@ -100,7 +101,7 @@ namespace PrintTool.Models
             if (obj != null && obj is Int32 && (Int32)obj == 1) {
                 object r = mgr["MailAddressRadio"];
                 if (r != null && r is String) {
-                    ReqAuthModel.MailAddressRadio = r is Boolean;
+                    ReqAuthModel.MailAddressRadio = (r as String) == Boolean.TrueString;
                 }
                 IsSaveMailAddressRadio = true;
             }

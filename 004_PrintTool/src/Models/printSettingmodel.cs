@@ -166,9 +166,9 @@ namespace PrintTool.Models
                 ResGroupIdModel res = new ResGroupIdModel();
                 HttpStatusCode status = RestAPINPS.Instance.Get(url, res);
 
+                this._groupId = res.ResultBody?.GroupId;
                 if (completed != null)
                 {
-                    this._groupId = res.ResultBody.GroupId;
                     completed(GetGroupIdResult.OK, status, res);
                 }
             }

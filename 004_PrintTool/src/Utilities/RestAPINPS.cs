@@ -393,12 +393,17 @@ namespace PrintTool.Utilities
                 catch (WebException ex)
                 {
                     // An error status arrives as a WebException that carries a response. Its
-                    // status is returned rather than thrown. Failures with no response, such as a
-                    // timeout or a failed name lookup, are rethrown to the caller.
+                    // status is returned rather than thrown, after CommonErrorProc has shown its
+                    // message or, for a 401, logged in again to resend once. Failures with no
+                    // response, such as a timeout or a failed name lookup, are rethrown.
                     response = (HttpWebResponse)ex.Response;
                     if (response == null)
                     {
                         throw;
+                    }
+                    if (CommonErrorProc(uri, response, ref retryCounter))
+                    {
+                        continue;
                     }
                     break;
                 }
@@ -864,10 +869,10 @@ namespace PrintTool.Utilities
 
         private String CreateBinaryHeaderNPS(String fileName)
         {
-            // The filename is inserted unescaped into the quoted header value. The part is
-            // declared as XPS whatever the file holds.
+            // Quotes and line breaks in the filename are percent-encoded so that they can't end
+            // the quoted header value. The part is declared as XPS whatever the file holds.
             return "--" + boundary + "\r\n" +
-                   "Content-Disposition: form-data; name=\"fileBody\"; filename=\"" + fileName + "\"\r\n" +
+                   "Content-Disposition: form-data; name=\"fileBody\"; filename=\"" + fileName.Replace("\"", "%22").Replace("\r", "%0D").Replace("\n", "%0A") + "\"\r\n" +
                    "Content-Type: application/vnd.ms-xpsdocument\r\n\r\n";
         }
 

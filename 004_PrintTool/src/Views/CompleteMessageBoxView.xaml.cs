@@ -66,6 +66,7 @@ namespace PrintTool.Views
             //アイコンを描く
             g.DrawIcon(iconSource, 0, 0);
             g.Dispose();
+            bitmap.Dispose();
         }
 
         private void OkButton_Click(object sender, RoutedEventArgs e)

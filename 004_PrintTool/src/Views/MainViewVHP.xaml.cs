@@ -246,7 +246,9 @@ namespace PrintTool.Views {
                     newWindow.ShowDialog();
                 }
             }
-            catch(Exception ex) { }
+            catch(Exception ex) {
+                MessageBoxManager.Show(Properties.Resources.VHP_FileError, MessageBoxButton.OK, MessageBoxImage.Error);
+            }
         }
 
         #region クローズ処理

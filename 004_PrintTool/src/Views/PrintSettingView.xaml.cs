@@ -171,9 +171,9 @@ namespace PrintTool.Views
     /// <param name="e"></param>
     private void Passcode_PreviewTextInput(object sender, TextCompositionEventArgs e)
     {
-      // IsMatch is true when any digit appears in the text. Typed input arrives one character at a
-      // time.
-      var isMatched = new Regex("[0-9]").IsMatch(e.Text);
+      // IsMatch is true only when every character of the text is a digit; composed input can
+      // arrive as several characters at once.
+      var isMatched = new Regex("^[0-9]+$").IsMatch(e.Text);
       e.Handled = isMatched == false;
     }
 
@@ -193,7 +193,7 @@ namespace PrintTool.Views
     /// <param name="e"></param>
     private void PrintableCount_PreviewTextInput(object sender, TextCompositionEventArgs e)
     {
-      var isMatched = new Regex("[0-9]").IsMatch(e.Text);
+      var isMatched = new Regex("^[0-9]+$").IsMatch(e.Text);
       e.Handled = isMatched == false;
 
       if (e.Handled)

@@ -33,9 +33,12 @@ namespace PrintTool.Views
             g.DrawIcon(iconSource, 0, 0);
             g.Dispose();
 
-            // Converts the GDI bitmap to a WPF image; the handle from GetHbitmap and the bitmap
-            // are never released here.
-            this.errIcon.Source = Imaging.CreateBitmapSourceFromHBitmap(bitmap.GetHbitmap(), IntPtr.Zero, new Int32Rect(0, 0, iconSource.Width, iconSource.Height), BitmapSizeOptions.FromWidthAndHeight(iconSource.Width, iconSource.Height));
+            // Converts the GDI bitmap to a WPF image, which keeps its own copy, so the handle from
+            // GetHbitmap and the bitmap are released at once.
+            IntPtr hBitmap = bitmap.GetHbitmap();
+            this.errIcon.Source = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, new Int32Rect(0, 0, iconSource.Width, iconSource.Height), BitmapSizeOptions.FromWidthAndHeight(iconSource.Width, iconSource.Height));
+            DeleteObject(hBitmap);
+            bitmap.Dispose();
 
             if (System.Windows.Application.Current != null)
             {
@@ -44,6 +47,9 @@ namespace PrintTool.Views
                 this.Owner = System.Windows.Application.Current.Windows.OfType<Window>().SingleOrDefault(w => w.IsActive);
             }
         }
+
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
 
         public static MessageBoxResult Show(string msg)
         {

@@ -207,7 +207,7 @@ namespace TalviTec.SymeDor.Subscription.AuthorizationManager
             // 画面がマルチスレッドで表示される事をアプリケーション側に通知する
             LoginWindowShowing?.Invoke(this, new LoginWindowShowingEventArgs());
 
-            LoginForm loginForm = new LoginForm(_authorization);
+            using LoginForm loginForm = new LoginForm(_authorization);
 
             //「親ウィンドウのハンドル」が有れば親のある画面、無ければ単独画面。
             if (hwnd != IntPtr.Zero)

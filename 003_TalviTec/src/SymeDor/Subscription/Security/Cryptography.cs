@@ -85,7 +85,7 @@ namespace TalviTec.SymeDor.Subscription.Security
                 Exponent = keyInfo.Exponent,
             };
 
-            RSACryptoServiceProvider _rsa = new RSACryptoServiceProvider();
+            using RSACryptoServiceProvider _rsa = new RSACryptoServiceProvider();
             _rsa.ImportParameters(_parameters);
 
             var message = String.Format("{0}.{1}", header, payload);
