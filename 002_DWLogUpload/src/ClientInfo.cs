@@ -12,7 +12,7 @@ namespace DWLogUpload
     class ClientInfo
     {
         /// <summary>True when every value below was obtained.</summary>
-        public bool clientInfoStatue;
+        public bool clientInfoStatus;
         /// <summary>yyyyMMdd of the first day not yet uploaded.</summary>
         public int lastuploaddate;
         public string logFolderPath;
@@ -20,7 +20,7 @@ namespace DWLogUpload
         public string logFolderDWUploadPath;
         /// <summary>OperationLog-yyyyMMdd.log names from lastuploaddate up to yesterday.</summary>
         public List<string> filenames = new List<string>();
-        public string seriseNumber;
+        public string serialNumber;
 
         public ClientInfo()
         {
@@ -29,12 +29,12 @@ namespace DWLogUpload
                 lastuploaddate = Utils.GetIntValueFromReg(Utils.LogSubKey, "lastuploaddate");
                 logFolderPath = Utils.GetStringValueFromReg(Utils.LogSubKey, "LogFolderPath");
                 logFolderDWUploadPath = Utils.GetStringValueFromReg(Utils.LogSubKey, "WorkFolderPath");
-                seriseNumber = Utils.GetStringValueFromReg(Utils.LogSubKey, "SerialNumber");
-                clientInfoStatue = lastuploaddate != -1
+                serialNumber = Utils.GetStringValueFromReg(Utils.LogSubKey, "SerialNumber");
+                clientInfoStatus = lastuploaddate != -1
                     && !string.IsNullOrEmpty(logFolderPath) && Directory.Exists(logFolderPath)
                     && !string.IsNullOrEmpty(logFolderDWUploadPath)
-                    && !string.IsNullOrEmpty(seriseNumber);
-                if (clientInfoStatue)
+                    && !string.IsNullOrEmpty(serialNumber);
+                if (clientInfoStatus)
                 {
                     int today = Convert.ToInt32(DateTime.Today.ToString("yyyyMMdd", CultureInfo.InvariantCulture));
                     Regex pattern = new Regex("^OperationLog-([0-9]{8})\\.log$");
@@ -56,7 +56,7 @@ namespace DWLogUpload
             }
             catch (Exception)
             {
-                clientInfoStatue = false;
+                clientInfoStatus = false;
             }
         }
     }

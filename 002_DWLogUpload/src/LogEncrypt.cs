@@ -10,13 +10,13 @@ namespace DWLogUpload
     /// </summary>
     class LogEncrypt
     {
-        public void fileOpt(string path, ClientInfo info)
+        public void EncryptFile(string path, ClientInfo info)
         {
             byte[] plain = File.ReadAllBytes(path);
             using (SHA256 sha = SHA256.Create())
             using (Aes aes = Aes.Create())
             {
-                aes.Key = sha.ComputeHash(Encoding.UTF8.GetBytes(info.seriseNumber));
+                aes.Key = sha.ComputeHash(Encoding.UTF8.GetBytes(info.serialNumber));
                 aes.GenerateIV();
                 using (FileStream output = File.Create(path))
                 {

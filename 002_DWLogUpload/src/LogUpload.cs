@@ -77,21 +77,21 @@ namespace DWLogUpload
             {
                 // アップロードの開始ログを出力
                 LogModeConfig.GetInstance().m_log.Info(string.Format("DwLogUpload start: {0} {1} {2} {3}"
-                                                                    , clInfo.clientInfoStatue
+                                                                    , clInfo.clientInfoStatus
                                                                     , clInfo.lastuploaddate
                                                                     , clInfo.logFolderDWUploadPath
                                                                     , clInfo.logFolderPath));
-                if (clInfo.clientInfoStatue && 0 < clInfo.filenames.Count)
+                if (clInfo.clientInfoStatus && 0 < clInfo.filenames.Count)
                 {
                     //１．アップロードするログファイルは選択したログレベルを超える場合、
                     //   作業用フォルダにコピーして、本日のログファイルを超える
-                    LogEncrypt fileOpt = new LogEncrypt();
+                    LogEncrypt logEncrypt = new LogEncrypt();
                     foreach (String file in clInfo.filenames)
                     {
                         Utils.CopyFile(clInfo.logFolderPath, clInfo.logFolderDWUploadPath, file);
                         // The copy in the work folder is encrypted. The original log is not
                         // changed.
-                        fileOpt.fileOpt(clInfo.logFolderDWUploadPath + "\\" + file, clInfo);
+                        logEncrypt.EncryptFile(clInfo.logFolderDWUploadPath + "\\" + file, clInfo);
                         LogModeConfig.GetInstance().m_log.Info(string.Format("used log file is {0}", file));
                     }
                     //２．作業用フォルダ下にあるファイルをZIP圧縮し、作業用フォルダを確認してからZIPファイルを処理する
@@ -101,7 +101,7 @@ namespace DWLogUpload
                     if (directorySelected.GetFiles().Length == 0)
                     {
                         LogModeConfig.GetInstance().m_log.Info(string.Format("DwLogUpload end: {0} {1} {2} {3}"
-                                                                            , clInfo.clientInfoStatue
+                                                                            , clInfo.clientInfoStatus
                                                                             , clInfo.lastuploaddate
                                                                             , clInfo.logFolderDWUploadPath
                                                                             , clInfo.logFolderPath));
@@ -109,7 +109,7 @@ namespace DWLogUpload
                     }
                     //３．ZIP圧縮とアップロード処理
                     Compress(directorySelected);
-                    if (ProcessClientAuthUpload(clInfo.seriseNumber, directorySelected, isManual) == 1)
+                    if (ProcessClientAuthUpload(clInfo.serialNumber, directorySelected, isManual) == 1)
                     {
                         returnValue = 0;
                     }
@@ -132,7 +132,7 @@ namespace DWLogUpload
                 }
             }
             LogModeConfig.GetInstance().m_log.Info(string.Format("DwLogUpload end: {0} {1} {2} {3}"
-                                                                 , clInfo.clientInfoStatue
+                                                                 , clInfo.clientInfoStatus
                                                                  , clInfo.lastuploaddate
                                                                  , clInfo.logFolderDWUploadPath
                                                                  , clInfo.logFolderPath));
@@ -163,7 +163,7 @@ namespace DWLogUpload
                 {
                     isFileDebug = true;
                     isUpload = false;
-                    logModeConf = Utils.GetIntValueFromReg("Software\\DRAVONOR\\MPM3\\Log", "Logmode");
+                    logModeConf = Utils.GetIntValueFromReg(Utils.LogSubKey, "Logmode");
                     if (logModeConf != -1)
                     {
                         // Bit 0 of Logmode turns file debug logging on. When the value is -1 (not
@@ -190,7 +190,7 @@ namespace DWLogUpload
                         // 処理開始タイミングを決める
                         sleepTime = new System.Random().Next(minWaitTime, maxWaitTime) * 1000;
                         LogModeConfig.GetInstance().m_log.Info(string.Format("scheduled upload start time is {0}", DateTime.Now.AddMilliseconds(sleepTime).ToLongTimeString()));
-                        thread = new Thread(ThreadFun);
+                        thread = new Thread(WakeAfterSleep);
                         thread.Start(handle);
                         //チェックイン処理、指定時間までスリープ
                         handle.WaitOne();
@@ -300,7 +300,7 @@ namespace DWLogUpload
                         }
                         // Sorts by full path in ascending order. With OperationLog-yyyyMMdd.log
                         // names in a single folder, the last element is the newest log.
-                        Array.Sort(logFiles, new ReverserClass());
+                        Array.Sort(logFiles, new FullNameComparer());
                         if (ProcessUploadFiles(files[0], logFiles, postFileUrl, isManual))
                         {
                             returnValue = 1;
@@ -330,7 +330,7 @@ namespace DWLogUpload
             return returnValue;
         }
 
-        private static bool ProcessUploadFiles(FileInfo files,FileInfo[] logFiles ,string postFileUrl, bool isManual)
+        private static bool ProcessUploadFiles(FileInfo zipFile,FileInfo[] logFiles ,string postFileUrl, bool isManual)
         {
             int retryIntervalCount = initialUploadRetryIntervalCount;
             int initialRetryInterval = initialUploadRetryIntervalTime;
@@ -339,8 +339,6 @@ namespace DWLogUpload
                 initialRetryInterval = 0;
                 retryIntervalCount = 0;
             }
-            //リトライ情報記録
-            FileInfo logfile = files;
             // The newest log's name minus its prefix and extension gives the yyyyMMdd string that
             // is sent with the upload.
             string lastLogDate = logFiles[logFiles.Length - 1].Name.Replace("OperationLog-", string.Empty).Replace(".log", string.Empty);
@@ -359,17 +357,17 @@ namespace DWLogUpload
                     // An empty response means success. A WebException is swallowed and counts as a
                     // failed attempt. Other exceptions leave this method and are caught in
                     // ProcessClientAuthUpload.
-                    if (string.IsNullOrEmpty(RequestUtil.SendRequestFile(postFileUrl, lastLogDate, logfile)))
+                    if (string.IsNullOrEmpty(RequestUtil.SendRequestFile(postFileUrl, lastLogDate, zipFile)))
                     {
                         // Records the day after the newest uploaded log, so the next run starts
                         // from logs that have not been sent yet. This is written only after a
                         // successful send.
-                        Utils.SetIntToReg("Software\\DRAVONOR\\MPM3\\Log", "lastuploaddate", Convert.ToInt32(nextLogDay));
+                        Utils.SetIntToReg(Utils.LogSubKey, "lastuploaddate", Convert.ToInt32(nextLogDay));
                         LogModeConfig.GetInstance().m_log.Info(string.Format("new log update is {0}", nextLogDay));
                         //リトライ回数を５以下にして、処理成功
                         retryIntervalCount = initialUploadRetryIntervalCount;
                         // upload成功log削除
-                        File.Delete(logfile.FullName);
+                        File.Delete(zipFile.FullName);
                         return true;
                     }
                 }
@@ -410,7 +408,7 @@ namespace DWLogUpload
             File.Move(compressFullname, moveFullName);
         }
 
-        private static void ThreadFun(object ewh)
+        private static void WakeAfterSleep(object ewh)
         {
             EventWaitHandle handle = (EventWaitHandle)ewh;
             Thread.Sleep(sleepTime);
@@ -420,9 +418,9 @@ namespace DWLogUpload
     }
 
     /// <summary>
-    /// Despite its name, this comparer sorts in ascending order by full path.
+    /// Sorts files in ascending order by full path.
     /// </summary>
-    internal class ReverserClass : System.Collections.IComparer
+    internal class FullNameComparer : System.Collections.IComparer
     {
         int System.Collections.IComparer.Compare(object x, object y)
         {
