@@ -2,7 +2,6 @@ using PrintTool.Utilities;
 using System;
 using System.Net;
 using System.Windows;
-using PrintTool.Extensions;
 using PrintTool.Properties;
 using System.Globalization;
 using System.Reflection;

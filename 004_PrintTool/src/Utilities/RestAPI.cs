@@ -596,7 +596,7 @@ namespace PrintTool.Utilities
         {
             // Until TenantId or PrintId is set they hold ":id", so the matching placeholder is
             // left as it was.
-            return uri.Replace("/tenants/"+":id", "/tenants/" + TenantId).Replace("/prints/:id", "/prints/" + PrintId);
+            return uri.Replace("/tenants/:id", "/tenants/" + TenantId).Replace("/prints/:id", "/prints/" + PrintId);
         }
 
         /// <summary>

@@ -5,7 +5,6 @@ using System.Net;
 using System.Text;
 using System.Drawing.Printing;
 using System.Windows;
-using PrintTool.Const;
 using System.Web;
 
 namespace PrintTool.Utilities
@@ -555,8 +554,8 @@ namespace PrintTool.Utilities
                 reqStr.Write(binaryFileHeader, 0, binaryFileHeader.Length);
 
                 // プリント対象を送信
-                using (FileStream pfsrm = new FileStream(PrintFile, FileMode.Open, FileAccess.Read))
-                using (BinaryReader pbrdr = new BinaryReader(pfsrm))
+                using (FileStream fileStream = new FileStream(PrintFile, FileMode.Open, FileAccess.Read))
+                using (BinaryReader reader = new BinaryReader(fileStream))
                 {
 
                     int numBytesSent = 0;
@@ -581,7 +580,7 @@ namespace PrintTool.Utilities
                             numBytesToRead = TransferFileSize - numBytesSent;
                         }
                         byte[] data = new byte[numBytesToRead];
-                        pbrdr.Read(data, 0, numBytesToRead);
+                        reader.Read(data, 0, numBytesToRead);
                         reqStr.Write(data, 0, numBytesToRead); // Send
                         numBytesSent += numBytesToRead;
                         progress(numBytesSent);
@@ -828,7 +827,7 @@ namespace PrintTool.Utilities
             {
                 msg = Properties.Resources.Err_503;
             }
-            else if ((int)res.StatusCode >= 400)
+            else if (res.StatusCode >= HttpStatusCode.BadRequest)
             {
                 msg = String.Format(Properties.Resources.Err_Unknown, res.StatusCode.ToString("D"));
             }

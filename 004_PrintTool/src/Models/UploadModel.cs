@@ -111,9 +111,7 @@ namespace PrintTool.Models
                 }
 
                 // ColorModeの設定
-                string colormodeStr = this._PrintModel.ColorMode;
-
-                switch(colormodeStr)
+                switch(this._PrintModel.ColorMode)
                 {
                     case "プリント時に選択":
                         RestAPINPS.Instance.ColorMode = "0";
@@ -129,9 +127,7 @@ namespace PrintTool.Models
                 }
 
                 // BothSidesの設定
-                string bothSidesStr = this._PrintModel.BothSides;
-
-                switch (bothSidesStr)
+                switch (this._PrintModel.BothSides)
                 {
                     case "プリント時に選択":
                         RestAPINPS.Instance.BothSides = "0";
@@ -151,8 +147,7 @@ namespace PrintTool.Models
                 }
 
                 // KeepNumOfDaysの設定
-                DateTime dtstart = DateTime.Today;
-                int keepDays = (int)(this._PrintModel.KeepNumOfDays - dtstart).TotalDays;
+                int keepDays = (int)(this._PrintModel.KeepNumOfDays - DateTime.Today).TotalDays;
 
                 // RestAPINPSにファイル情報を設定
                 RestAPINPS.Instance.PrintFile = RestAPI.Instance.PrintFile;
