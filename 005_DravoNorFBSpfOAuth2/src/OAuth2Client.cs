@@ -144,13 +144,13 @@ namespace DravoNor.FB.Spf.OAuth2 {
                     string result = await response.Content.ReadAsStringAsync();
 
                     if (response.StatusCode == HttpStatusCode.BadRequest) {
-                        throw this.ThrowOAuth2Exception(JsonConvert.DeserializeObject<Dictionary<string, string>>(result), $"Sending refresh token responses error. HTTP status: {(int) response.StatusCode}");
+                        throw this.CreateOAuth2Exception(JsonConvert.DeserializeObject<Dictionary<string, string>>(result), $"Sending refresh token responses error. HTTP status: {(int) response.StatusCode}");
                     }
                     else if (response.StatusCode == HttpStatusCode.ProxyAuthenticationRequired) {
-                        throw this.ThrowOAuth2Exception<ProxyUnauthorizedEception>($"During sending refresh token, proxy authentication is failed. HTTP status: {(int) response.StatusCode}");
+                        throw this.CreateOAuth2Exception<ProxyUnauthorizedEception>($"During sending refresh token, proxy authentication is failed. HTTP status: {(int) response.StatusCode}");
                     }
                     else if (300 <= (int) response.StatusCode && (int) response.StatusCode < 600) {
-                      throw this.ThrowOAuth2Exception<BadOAuth2ResponseException>($"Sending refresh token responses unexpected result. HTTP status: {(int) response.StatusCode}");
+                      throw this.CreateOAuth2Exception<BadOAuth2ResponseException>($"Sending refresh token responses unexpected result. HTTP status: {(int) response.StatusCode}");
                     }
 
                     return JsonConvert.DeserializeObject<TokenHolder>(result);
@@ -177,13 +177,13 @@ namespace DravoNor.FB.Spf.OAuth2 {
 
             // 認可サーバからのレスポンスに設定されたstate値を確認する為の処理
             if(!queryparams.ContainsKey("state")) {
-                throw this.ThrowOAuth2Exception<BadOAuth2RequestException>($"Redirect URI doesn't inculde the 'state' parameter. Query string: {redirectUri.Query}");
+                throw this.CreateOAuth2Exception<BadOAuth2RequestException>($"Redirect URI doesn't inculde the 'state' parameter. Query string: {redirectUri.Query}");
             }
             if(queryparams["state"] != state) {
-                throw this.ThrowOAuth2Exception<BadOAuth2RequestException>($"The value of the 'state' parameter in Redirect URI is diffeent from sending 'state' value. expected: {state}, actual: {queryparams["state"]}");
+                throw this.CreateOAuth2Exception<BadOAuth2RequestException>($"The value of the 'state' parameter in Redirect URI is diffeent from sending 'state' value. expected: {state}, actual: {queryparams["state"]}");
             }
             if (queryparams.ContainsKey("error")) {
-                throw this.ThrowOAuth2Exception(queryparams, "Authorized request had illegal parameter(s).");
+                throw this.CreateOAuth2Exception(queryparams, "Authorized request had illegal parameter(s).");
             }
 
             // create query
@@ -213,19 +213,19 @@ namespace DravoNor.FB.Spf.OAuth2 {
             string result = await response.Content.ReadAsStringAsync();
 
             if (response.StatusCode == HttpStatusCode.BadRequest) {
-                throw this.ThrowOAuth2Exception(JsonConvert.DeserializeObject<Dictionary<string, string>>(result), $"Sending authz code responses error. HTTP status: {(int) response.StatusCode}");
+                throw this.CreateOAuth2Exception(JsonConvert.DeserializeObject<Dictionary<string, string>>(result), $"Sending authz code responses error. HTTP status: {(int) response.StatusCode}");
             }
             else if (response.StatusCode == HttpStatusCode.ProxyAuthenticationRequired) {
-                throw this.ThrowOAuth2Exception<ProxyUnauthorizedEception>($"During sending authz code, proxy authentication is failed. HTTP status: {(int) response.StatusCode}");
+                throw this.CreateOAuth2Exception<ProxyUnauthorizedEception>($"During sending authz code, proxy authentication is failed. HTTP status: {(int) response.StatusCode}");
             }
             else if (400 <= (int) response.StatusCode && (int) response.StatusCode < 600) {
-              throw this.ThrowOAuth2Exception<BadOAuth2ResponseException>($"Sending authz code responses unexpected result. HTTP status: {(int) response.StatusCode}");
+              throw this.CreateOAuth2Exception<BadOAuth2ResponseException>($"Sending authz code responses unexpected result. HTTP status: {(int) response.StatusCode}");
             }
 
             return JsonConvert.DeserializeObject<TokenHolder>(result);
         }
 
-        private TEx ThrowOAuth2Exception<TEx>(string message) where TEx: OAuth2Exception {
+        private TEx CreateOAuth2Exception<TEx>(string message) where TEx: OAuth2Exception {
             return typeof(TEx).InvokeMember(
                 null,
                 BindingFlags.CreateInstance,
@@ -233,7 +233,7 @@ namespace DravoNor.FB.Spf.OAuth2 {
                 new Object[] {message}) as TEx;
         }
 
-        private OAuth2Exception ThrowOAuth2Exception(IDictionary<string, string> parameters, string message) {
+        private OAuth2Exception CreateOAuth2Exception(IDictionary<string, string> parameters, string message) {
             return OAuth2Exception.Create(
                 parameters.ContainsKey("error") ? parameters["error"] : null,
                 parameters.ContainsKey("error_description") ? parameters["error_description"] : null,
