@@ -83,15 +83,15 @@ namespace PrintTool.Views {
                     return;
                 }
 
-                string getGroupId = GetGroupId();
-                if (string.IsNullOrEmpty(getGroupId)) {
+                string groupId = GetGroupId();
+                if (string.IsNullOrEmpty(groupId)) {
                     MessageBoxManager.Show(Properties.Resources.Err_403, MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
                 }
                 var groupPolicyModel = GetGroupPolicy();
                 // A policy belonging to a group other than the one just fetched is rejected with
                 // the same error as a missing group.
-                if (groupPolicyModel == null || !getGroupId.Equals(groupPolicyModel.GroupId)) {
+                if (groupPolicyModel == null || !groupId.Equals(groupPolicyModel.GroupId)) {
                     MessageBoxManager.Show(Properties.Resources.Err_403, MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
                 }
